@@ -1,0 +1,7 @@
+using System.Runtime.CompilerServices;
+using System.Diagnostics.CodeAnalysis;
+using System.Reflection.Emit;
+
+namespace Tiger.Common
+{
+}
