@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Xml;
 using Xunit;
 
 namespace Tiger.Common.Tests
@@ -62,6 +63,36 @@ namespace Tiger.Common.Tests
 
             SystemFunction.AddDataSetExpression(ds, keys, "Other");
             Assert.Equal(2, ds.Tables[0].Rows[0]["twice"]);
+        }
+
+        [Fact]
+        public void DataSetBecomesAnAdoRecordset()
+        {
+            DataSet ds = MakeDataSet();
+            ds.Tables[0].Rows[1]["name"] = "ink";
+            string xml = SystemFunction.ConvertDStoRS(ds, "shopdb", "Recordset.xsl");
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("s", "uuid:BDC6E3F0-6DA3-11d1-A2A3-00AA00C14882");
+            ns.AddNamespace("dt", "uuid:C2F41010-65B3-11d1-A29F-00AA00C14882");
+            ns.AddNamespace("rs", "urn:schemas-microsoft-com:rowset");
+            ns.AddNamespace("z", "#RowsetSchema");
+            Assert.Equal("xml", doc.DocumentElement.Name);
+            XmlNodeList types = doc.SelectNodes("/xml/s:Schema/s:ElementType/s:AttributeType", ns);
+            Assert.Equal(3, types.Count);
+            Assert.Equal("shopdb", types[0].Attributes["rs:baseCatalog"].Value);
+            string[] expected = { "int", "string", "dateTime" };
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(expected[i], types[i].SelectSingleNode("s:datatype/@dt:type", ns).Value);
+            XmlNodeList rows = doc.SelectNodes("/xml/rs:data/z:row", ns);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("pen", rows[0].Attributes["name"].Value);
+            Assert.Equal("2", rows[1].Attributes["id"].Value);
+            Assert.Equal("ink", rows[1].Attributes["name"].Value);
+            Assert.StartsWith("2024-03-01", rows[0].Attributes["sold"].Value);
+
+            Assert.ThrowsAny<Exception>(() => SystemFunction.ConvertDStoRS(MakeDataSet(), "shopdb", "missing.xsl"));
         }
 
         [Fact]
