@@ -350,7 +350,7 @@ namespace Tiger.Common
                         }
                         else
                         {
-                            sb.Append(",N'" + r[c].ToString().Replace("'", "''''") + "'");
+                            sb.Append(",N'" + r[c].ToString().Replace("'", "''") + "'");
                         }
                     }
                     sb.Append(")");
