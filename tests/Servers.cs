@@ -66,8 +66,8 @@ namespace Tiger.Common.Tests
         {
             if (p != null && !p.HasExited)
             {
-                p.Kill();
-                p.WaitForExit(5000);
+                Process.Start("kill", p.Id.ToString()).WaitForExit();
+                p.WaitForExit(10000);
             }
         }
     }
