@@ -27,6 +27,8 @@ namespace Tiger.Common.Tests
             _server = Servers.Start("dotnet", "\"" + Path.Combine(bin, "SqlServer.dll") + "\" " + port
                 + " src/Schema.sql \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data.sql") + "\"");
             Servers.WaitForPort(_server, port, 60);
+            Assert.Equal(ConfigurationManager.AppSettings["SQLConnection"], DBClient.strConnection);
+            Assert.Equal(45, DBClient.timeOut);
             ConnectionString = "Server=127.0.0.1," + port + ";Database=tiger;User Id=sa;Password=any;Encrypt=false";
             DBClient.strConnection = ConnectionString;
         }
