@@ -18,9 +18,10 @@ namespace Tiger.Common.Tests
 
         public WebSiteFixture()
         {
-            int port = Servers.FreePort();
-            _site = Servers.Start("bash", "example/web/run.sh " + port + " " + Servers.FreePort());
+            int port = Servers.FreePort(), fastcgi = Servers.FreePort();
+            _site = Servers.Start("bash", "example/web/run.sh " + port + " " + fastcgi);
             Servers.WaitForPort(_site, port, 120);
+            Servers.WaitForPort(_site, fastcgi, 60);
             Url = "http://127.0.0.1:" + port + "/";
         }
 
@@ -89,13 +90,18 @@ namespace Tiger.Common.Tests
             Assert.Contains("URLFileExists(missing.aspx): False", page);
         }
 
+        private class NamingBox : Control, INamingContainer
+        {
+        }
+
         [Fact]
         public void GetControlFindsANestedControl()
         {
             // FindControl looks only inside one naming container; GetControl goes down into others.
-            Page root = new Page();
+            // (No Page here: making one switches Mono's appSettings to the web configuration.)
+            Control root = new NamingBox();
             Panel panel = new Panel { ID = "panel" };
-            UserControl box = new UserControl { ID = "box" };
+            Control box = new NamingBox { ID = "box" };
             Label deep = new Label { ID = "deep" };
             root.Controls.Add(panel);
             panel.Controls.Add(new Label { ID = "first" });
