@@ -19,7 +19,9 @@ namespace Tiger.Common.Tests
 
         public SqlServerFixture()
         {
-            string bin = Path.Combine(Path.GetTempPath(), "tiger-sqlserver-" + Guid.NewGuid());
+            Assert.Equal(ConfigurationManager.AppSettings["SQLConnection"], DBClient.strConnection);
+            Assert.Equal(45, DBClient.timeOut);
+            string bin = Path.Combine(Servers.Root, "stubs", "SqlServer", "bin", "run");
             Process build = Servers.Start("dotnet", "build stubs/SqlServer -o \"" + bin + "\"");
             build.WaitForExit();
             Assert.Equal(0, build.ExitCode);
@@ -27,8 +29,6 @@ namespace Tiger.Common.Tests
             _server = Servers.Start("dotnet", "\"" + Path.Combine(bin, "SqlServer.dll") + "\" " + port
                 + " src/Schema.sql \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data.sql") + "\"");
             Servers.WaitForPort(_server, port, 60);
-            Assert.Equal(ConfigurationManager.AppSettings["SQLConnection"], DBClient.strConnection);
-            Assert.Equal(45, DBClient.timeOut);
             ConnectionString = "Server=127.0.0.1," + port + ";Database=tiger;User Id=sa;Password=any;Encrypt=false";
             DBClient.strConnection = ConnectionString;
         }

@@ -63,6 +63,7 @@ namespace Tiger.Common.Tests
                     Thread.Sleep(200);
                 }
             }
+            Stop(p);
             throw new TimeoutException("nothing listens on port " + port);
         }
 
