@@ -142,8 +142,14 @@ namespace Tiger.Common
         {
             SqlCommand sc_comm = GetSqlCommand(cmdText);
             sc_comm.CommandTimeout = timeOut;
-            sc_comm.ExecuteNonQuery();
-            CloseSql(sc_comm);
+            try
+            {
+                sc_comm.ExecuteNonQuery();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
         }
 
 		/// <summary>
@@ -155,8 +161,14 @@ namespace Tiger.Common
         {
             SqlCommand sc_comm = GetSqlCommand(cmdText, procParameter);
             sc_comm.CommandTimeout = timeOut;
-            sc_comm.ExecuteNonQuery();
-            CloseSql(sc_comm);
+            try
+            {
+                sc_comm.ExecuteNonQuery();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
         }
 
 		/// <summary>
@@ -168,8 +180,14 @@ namespace Tiger.Common
         {
             SqlCommand sc_comm = GetSqlCommand(cmdText, connectionString);
             sc_comm.CommandTimeout = timeOut;
-            sc_comm.ExecuteNonQuery();
-            CloseSql(sc_comm);
+            try
+            {
+                sc_comm.ExecuteNonQuery();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
         }
 
 		/// <summary>
@@ -182,8 +200,14 @@ namespace Tiger.Common
         {
             SqlCommand sc_comm = GetSqlCommand(cmdText, procParameter, connectionString);
             sc_comm.CommandTimeout = timeOut;
-            sc_comm.ExecuteNonQuery();
-            CloseSql(sc_comm);
+            try
+            {
+                sc_comm.ExecuteNonQuery();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
         }
 
 		/// <summary>
@@ -196,8 +220,14 @@ namespace Tiger.Common
             object ret;
             SqlCommand sc_comm = GetSqlCommand(cmdText);
             sc_comm.CommandTimeout = timeOut;
-            ret = sc_comm.ExecuteScalar();
-            CloseSql(sc_comm);
+            try
+            {
+                ret = sc_comm.ExecuteScalar();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ret;
         }
 
@@ -211,8 +241,15 @@ namespace Tiger.Common
         {
             SqlCommand sc_comm = GetSqlCommand(cmdText, procParameter);
             sc_comm.CommandTimeout = timeOut;
-            object ret = sc_comm.ExecuteScalar();
-            CloseSql(sc_comm);
+            object ret;
+            try
+            {
+                ret = sc_comm.ExecuteScalar();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ret;
         }
 
@@ -228,8 +265,14 @@ namespace Tiger.Common
             // username is passed on as the connection string.
             SqlCommand sc_comm = GetSqlCommand(cmdText, username);
             sc_comm.CommandTimeout = timeOut;
-            ret = sc_comm.ExecuteScalar();
-            CloseSql(sc_comm);
+            try
+            {
+                ret = sc_comm.ExecuteScalar();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ret;
         }
 
@@ -255,8 +298,15 @@ namespace Tiger.Common
             }
 
             sc_comm.CommandTimeout = timeOut;
-            object ret = sc_comm.ExecuteScalar();
-            CloseSql(sc_comm);
+            object ret;
+            try
+            {
+                ret = sc_comm.ExecuteScalar();
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ret;
         }
 
@@ -272,9 +322,15 @@ namespace Tiger.Common
             SqlDataAdapter sda = new SqlDataAdapter(sc_comm);
             DataSet ds = new DataSet();
             // Fill names the result tables Table, Table1 and so on, one per result set.
-            sda.Fill(ds);
             // Fill leaves an already open connection open, so it is closed explicitly here.
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ds;
         }
 
@@ -290,8 +346,14 @@ namespace Tiger.Common
             sc_comm.CommandTimeout = timeOut;
             SqlDataAdapter sda = new SqlDataAdapter(sc_comm);
             DataSet ds = new DataSet();
-            sda.Fill(ds);
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ds;
         }
 
@@ -307,8 +369,14 @@ namespace Tiger.Common
             sc_comm.CommandTimeout = timeOut;
             SqlDataAdapter sda = new SqlDataAdapter(sc_comm);
             DataSet ds = new DataSet();
-            sda.Fill(ds);
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ds;
         }
 
@@ -325,8 +393,14 @@ namespace Tiger.Common
             sc_comm.CommandTimeout = timeOut;
             SqlDataAdapter sda = new SqlDataAdapter(sc_comm);
             DataSet ds = new DataSet();
-            sda.Fill(ds);
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ds;
         }
 
@@ -353,8 +427,14 @@ namespace Tiger.Common
                 }
             }
             // Rows go into the caller's ds, which is also the return value.
-            sda.Fill(ds);
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ds;
         }
 
@@ -374,8 +454,14 @@ namespace Tiger.Common
             sc_comm.CommandTimeout = timeOut;
             SqlDataAdapter sda = new SqlDataAdapter(sc_comm);
             DataSet ds = new DataSet();
-            sda.Fill(ds);
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
             return ds;
         }
 
@@ -418,8 +504,14 @@ namespace Tiger.Common
             sc_comm.CommandTimeout = timeOut;
             SqlDataAdapter sda = new SqlDataAdapter(sc_comm);
             // Rows are added to the table named tableName, which is created if ds lacks it.
-            sda.Fill(ds, tableName);
-            CloseSql(sc_comm);
+            try
+            {
+                sda.Fill(ds, tableName);
+            }
+            finally
+            {
+                CloseSql(sc_comm);
+            }
         }
 
 		/// <summary>
@@ -432,7 +524,16 @@ namespace Tiger.Common
             DBReader dbr = new DBReader();
             // The reader is opened without CommandBehavior.CloseConnection, so closing it does not
             // close the connection; the connection is kept on the DBReader instead.
-            dbr.DataReader = sc.ExecuteReader();
+            try
+            {
+                dbr.DataReader = sc.ExecuteReader();
+            }
+            catch
+            {
+                // A failed query hands no reader on, so its connection is closed here.
+                sc.Connection.Close();
+                throw;
+            }
             dbr.Connection = sc.Connection;
             return dbr;
         }

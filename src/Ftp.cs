@@ -89,10 +89,11 @@ namespace Tiger.Common
 			int contentLen;
 
 			FileStream fs = fileInf.OpenRead();
+			Stream strm = null;
 
 			try
 			{
-				Stream strm = reqFTP.GetRequestStream();
+				strm = reqFTP.GetRequestStream();
 
 				// Copies in 2048-byte chunks until Read returns 0; a 5000-byte file goes as 2048,
 				// 2048 and 904 bytes.
@@ -117,6 +118,12 @@ namespace Tiger.Common
 					,DateTime.Now.ToShortDateString(),ex.Message);
 				System.IO.File.AppendAllText(path,fileLog);
 				return false;
+			}
+			finally
+			{
+				// Releases the local file and the request stream on failure as well.
+				fs.Close();
+				SysUtil.CloseStream(strm);
 			}
 
 		}
@@ -146,10 +153,11 @@ namespace Tiger.Common
 			int buffLength = 2048;
 			byte[] buff = new byte[buffLength];
 			int contentLen;
+			Stream strm = null;
 			
 			try
 			{
-				Stream strm = reqFTP.GetRequestStream();
+				strm = reqFTP.GetRequestStream();
 
 				// Sends from the stream's current position; the caller keeps the stream and must
 				// close it.
@@ -172,6 +180,10 @@ namespace Tiger.Common
 				System.IO.File.AppendAllText(path,fileLog);
 				return false;
 			}
+			finally
+			{
+				SysUtil.CloseStream(strm);
+			}
 
 		}
 
@@ -182,6 +194,8 @@ namespace Tiger.Common
 		/// <returns></returns>
 		public bool Download(string fileName)
 		{
+			FileStream outStream = null;
+			Stream ftpStream = null;
 			try
 			{
 				FtpWebRequest reqFTP;
@@ -194,7 +208,7 @@ namespace Tiger.Common
 
 				// FileMode.Create overwrites an existing local file, and the file is created
 				// before the server is contacted.
-				FileStream outStream = new FileStream(tmpSavePath + fileName,FileMode.Create);
+				outStream = new FileStream(tmpSavePath + fileName,FileMode.Create);
 				reqFTP = (FtpWebRequest)FtpWebRequest.Create(new Uri(tmpFtpUrl + fileName));
 				reqFTP.Method = "RETR";
 				reqFTP.UseBinary = true;
@@ -202,7 +216,7 @@ namespace Tiger.Common
 
 				FtpWebResponse response = (FtpWebResponse)reqFTP.GetResponse();
 
-				Stream ftpStream = response.GetResponseStream();
+				ftpStream = response.GetResponseStream();
 
 				long fileSize = response.ContentLength;
 
@@ -234,6 +248,12 @@ namespace Tiger.Common
 				System.IO.File.AppendAllText(path,fileLog);
 				return false;
 			}
+			finally
+			{
+				// Closing the response stream also releases the response's connection.
+				SysUtil.CloseStream(outStream);
+				SysUtil.CloseStream(ftpStream);
+			}
 		}
 		/// <summary>
 		/// 获得文件列表
@@ -243,6 +263,7 @@ namespace Tiger.Common
 		{
 			string[] downloadFiles;
 			StringBuilder result = new StringBuilder();
+			StreamReader reader = null;
 			try
 			{
 				FtpWebRequest reqFTP;
@@ -256,7 +277,7 @@ namespace Tiger.Common
 				reqFTP.Method = "NLST";
 				WebResponse response = reqFTP.GetResponse();
 
-				StreamReader reader = new StreamReader(response.GetResponseStream());
+				reader = new StreamReader(response.GetResponseStream());
 				string line = reader.ReadLine();
 				while(line != null)
 				{
@@ -265,8 +286,9 @@ namespace Tiger.Common
 					line = reader.ReadLine();
 				}
 				// Drops the trailing newline so Split yields no empty last entry: "a.txt\nb.txt\n"
-				// gives two names. An empty listing has no newline, so this throws and the method
-				// returns null.
+				// gives two names. An empty listing gives no names.
+				if (result.Length == 0)
+					return new string[0];
 				result.Remove(result.ToString().LastIndexOf('\n'),1);
 				reader.Close();
 				response.Close();
@@ -281,6 +303,12 @@ namespace Tiger.Common
 				System.IO.File.AppendAllText(path,fileLog);
 				downloadFiles = null;
 				return downloadFiles;
+			}
+			finally
+			{
+				// Closing the response stream also releases the response's connection.
+				if (reader != null)
+					SysUtil.CloseStream(reader.BaseStream);
 			}
 		}
 	}	

@@ -13,7 +13,7 @@ namespace Tiger.Common
         static int _currentLang= 1;
         static string[,] _langType;
         static int _langCount;
-        static Hashtable _langResource = new Hashtable();
+        static Hashtable _langResource = Hashtable.Synchronized(new Hashtable());
         #endregion
 
         #region 构造函数
@@ -151,9 +151,9 @@ namespace Tiger.Common
                             theString = dr["lrmsge"].ToString();
                         }
                     }
-                    // The Hashtable is shared with no locking. Two concurrent misses for the same
-                    // id can both reach Add, and the second Add throws.
-                    _langResource.Add(resID, t);
+                    // The shared Hashtable is synchronized, and a concurrent miss for the same id
+                    // only sets the same texts again.
+                    _langResource[resID] = t;
                 }
                 return theString;
             }
@@ -182,9 +182,8 @@ namespace Tiger.Common
                         int currentLang = Convert.ToInt16(dr["lrlang"]);
                         t[currentLang - 1] =  dr["lrmsge"].ToString();
                     }
-                    // The array stored in the cache is the same one returned to the caller, so
-                    // changes to it alter the cached texts.
-                    _langResource.Add(resID, t);
+                    // The cache keeps its own copy, so changes to the returned array leave it alone.
+                    _langResource[resID] = t.Clone();
                 }
             }
             return t;

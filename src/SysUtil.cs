@@ -70,7 +70,16 @@ namespace Tiger.Common
             cmd.CommandTimeout = 100;
             foreach (IDataParameter param in sqlParams)
                 cmd.Parameters.Add(param);
-            return cmd.ExecuteReader();
+            try
+            {
+                // Closing the returned reader closes its connection too.
+                return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                conn.Close();
+                throw;
+            }
         }
 
         /// <summary>

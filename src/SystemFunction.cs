@@ -261,7 +261,7 @@ namespace Tiger.Common
             if (sourceSt == null) return null;
             if (sourceSt.Trim().EndsWith(splitstr))
             {
-                sourceSt = sourceSt.Substring(0, sourceSt.Trim().Length - 1);
+                sourceSt = sourceSt.Substring(0, sourceSt.TrimEnd().Length - 1);
             }
             string[] arrSt;
             if (objRegex.IsMatch(sourceSt))
@@ -634,7 +634,7 @@ namespace Tiger.Common
        /// <param name="body"></param>
         public static void SendMail(string from, string to, string cc, string subject, string body)
         {
-            SendMail(from,to,cc,null,subject,body,null,"mailuser","SMTP_PASSWORD_PLACEHOLDER","tiger");
+            SendMail(from,to,cc,null,subject,body,null,ConfigurationManager.AppSettings["SmtpUser"],ConfigurationManager.AppSettings["SmtpPassword"],ConfigurationManager.AppSettings["SmtpDomain"]);
         }
         /// <summary>
         /// 发送邮件，SMTP mail server需要身份验证
@@ -779,6 +779,8 @@ namespace Tiger.Common
             finally
             {
                 stpMail = null;
+                // Disposing the message closes its attached files.
+                objMail.Dispose();
                 objMail = null;
             }
         }
@@ -1221,6 +1223,7 @@ namespace Tiger.Common
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             g.DrawImage(outImg, new System.Drawing.Rectangle((thumbnailWidth - newSize.Width) / 2, (thumbnailHeight - newSize.Height) / 2, newSize.Width, newSize.Height), 0, 0, img.Width, img.Height, System.Drawing.GraphicsUnit.Pixel);
             g.Dispose();
+            if (outImg != img) outImg.Dispose();
             bmp.MakeTransparent(System.Drawing.Color.Transparent);
 
             return bmp;

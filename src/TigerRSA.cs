@@ -21,10 +21,10 @@ namespace Tiger.Common
             byte c;
             int encChar;
             // chuyen doi sang mang bytes
-            byte[] bc = System.Text.Encoding.ASCII.GetBytes(message);
+            byte[] bc = System.Text.Encoding.UTF8.GetBytes(message);
             string code = "";
             // ma hoa encode
-            for (i = 0; i < msgLen; i++)
+            for (i = 0; i < bc.Length; i++)
             {
                 c = bc[i];
                 encChar = Crypt(Convert.ToInt32(c), PublicKey);
@@ -48,8 +48,8 @@ namespace Tiger.Common
                 rtn = 1;
                 for (i = 1; i <= pLngKey / 2; i++)
                 {
-                    Row = pLngMessage * pLngMessage % Modulus; // Temp row
-                    rtn = Row * rtn % Modulus;
+                    Row = (int)((long)pLngMessage * pLngMessage % Modulus); // Temp row
+                    rtn = (int)((long)Row * rtn % Modulus);
                 }
             }
             else
@@ -58,8 +58,8 @@ namespace Tiger.Common
                 rtn = pLngMessage;
                 for (i = 1; i <= pLngKey / 2; i++)
                 {
-                    Row = pLngMessage * pLngMessage % Modulus;
-                    rtn = Row * rtn % Modulus;
+                    Row = (int)((long)pLngMessage * pLngMessage % Modulus);
+                    rtn = (int)((long)Row * rtn % Modulus);
                 }
             }
             return rtn;
@@ -73,16 +73,16 @@ namespace Tiger.Common
         {
             byte k;
             int i, len, lNum;
-            string rtn = "";
             len = message.Length;
+            byte[] rtn = new byte[len / 4];
             for (i = 1; i <= len; i = i + 4)
             {
                 lNum = HexToNumber(message.Substring(i - 1, 4));
                 k = Convert.ToByte(Crypt(lNum, PrivateKey));
-                rtn = rtn + Convert.ToChar(k).ToString();
+                rtn[(i - 1) / 4] = k;
             }
 
-            return rtn;
+            return System.Text.Encoding.UTF8.GetString(rtn);
         } 
 
 

@@ -85,6 +85,7 @@ namespace Tiger.Common
             objGraphics.InterpolationMode = InterpolationMode.HighQualityBilinear;
             Rectangle objRectangle = new Rectangle(0, 0, twidth, theight);
             objGraphics.DrawImage(objImage1, objRectangle);
+            objGraphics.Dispose();
  
             try
             {

@@ -98,11 +98,40 @@ namespace Tiger.Common.Tests
         }
 
         [Fact]
-        public void BadStatementsRaiseSqlException()
+        public void BadStatementsRaiseSqlExceptionAndFreeTheConnection()
         {
-            Assert.Throws<SqlException>(() => DBClient.NonQuery("INSERT INTO nosuchtable VALUES (1)"));
-            Assert.Throws<SqlException>(() => DBClient.GetDBData("goods_byid", new SqlParameter[0]));
-            Assert.Equal(2, DBClient.GetScalar("SELECT COUNT(*) FROM sylang"));
+            // One pooled connection: a failed call that kept it open would starve the next call.
+            string one = _sql.ConnectionString + ";Max Pool Size=1;Connect Timeout=5";
+            string bad = "SELECT x FROM nosuchtable";
+            SqlParameter[] none = new SqlParameter[0];
+            string saved = DBClient.strConnection;
+            DBClient.strConnection = one;
+            try
+            {
+                Assert.Throws<SqlException>(() => DBClient.NonQuery("INSERT INTO nosuchtable VALUES (1)"));
+                Assert.Throws<SqlException>(() => DBClient.NonQuery(bad, one));
+                Assert.Throws<SqlException>(() => DBClient.NonQuery("goods_byid", none));
+                Assert.Throws<SqlException>(() => DBClient.NonQuery("goods_byid", none, one));
+                Assert.Throws<SqlException>(() => DBClient.GetScalar(bad));
+                Assert.Throws<SqlException>(() => DBClient.GetScalar(bad, one));
+                Assert.Throws<SqlException>(() => DBClient.GetScalar("goods_byid", none));
+                Assert.Throws<SqlException>(() => DBClient.GetScalar(bad, null, one));
+                Assert.Throws<SqlException>(() => DBClient.GetDBData(bad));
+                Assert.Throws<SqlException>(() => DBClient.GetDBData(bad, one));
+                Assert.Throws<SqlException>(() => DBClient.GetDBData("goods_byid", none));
+                Assert.Throws<SqlException>(() => DBClient.GetDBData("goods_byid", none, one));
+                Assert.Throws<SqlException>(() => DBClient.GetDBData("goods_byid", none, null, new DataSet()));
+                Assert.Throws<SqlException>(() => DBClient.GetDBData(bad, null, CommandType.Text));
+                Assert.Throws<SqlException>(() => DBClient.FillData(new DataSet(), "goods_byid", none, "Found"));
+                Assert.Throws<SqlException>(() => DBClient.GetDBReader(bad));
+                Assert.Throws<SqlException>(() => SysUtil.RunSql(bad, new IDataParameter[0]));
+                SysUtil.RunSql("SELECT 1", new IDataParameter[0]).Close();
+                Assert.Equal(2, DBClient.GetScalar("SELECT COUNT(*) FROM sylang"));
+            }
+            finally
+            {
+                DBClient.strConnection = saved;
+            }
         }
 
         [Fact]

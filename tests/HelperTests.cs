@@ -107,6 +107,9 @@ namespace Tiger.Common.Tests
                 Assert.Equal(s, SystemFunction.DeCryptString(code));
             }
             Assert.NotEqual(SystemFunction.EnCryptString("ab"), SystemFunction.EnCryptString("ba"));
+            Assert.Equal("价格 ü", SystemFunction.DeCryptString(SystemFunction.EnCryptString("价格 ü")));
+            TigerRSA wide = new TigerRSA { PublicKey = 11, PrivateKey = 19091, Modulus = 52961 };
+            Assert.Equal("Data (8)", wide.Decode(wide.Encode("Data (8)")));
         }
 
         [Fact]

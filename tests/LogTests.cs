@@ -14,6 +14,7 @@ namespace Tiger.Common.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "logs", "app.log");
             TigerLog log = new FileLog(file);
             log.WriteInfo("count {0}", 5);
+            Assert.Throws<FormatException>(() => log.WriteInfo("count {1}", 5));
             log.WriteErr(new TigerException("outer fault", new InvalidOperationException("inner fault")));
             log.RecordLevel(false, true, true, true);
             log.WriteInfo("hidden");

@@ -43,8 +43,10 @@ namespace Tiger.Common.Tests
                 File.Delete("log.txt");
                 client.LoginPwd = "wrong";
                 Assert.False(client.Upload(file));
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
                 Assert.Null(client.GetFileList());
                 Assert.False(client.Download("big.bin"));
+                File.Open(Path.Combine(client.SavePath, "big.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
                 Assert.Equal(3, File.ReadAllLines("log.txt").Count(l => l.StartsWith("RunTime:") && l.Contains("Error Msg:")));
             }
             finally

@@ -83,8 +83,14 @@ namespace Tiger.Common.Log
                 TextWriter tw = OpenWriter(sev);
                 if (tw != null)
                 {
-				    tw.WriteLine(msg);
-				    CloseWriter(tw);
+                    try
+                    {
+                        tw.WriteLine(msg);
+                    }
+                    finally
+                    {
+                        CloseWriter(tw);
+                    }
                 }
 			}
 		}
@@ -103,8 +109,14 @@ namespace Tiger.Common.Log
                 TextWriter tw = OpenWriter(sev);
                 if (tw != null)
                 {
-				    tw.WriteLine(String.Format(msg, paramList));
-				    CloseWriter(tw);
+                    try
+                    {
+                        tw.WriteLine(String.Format(msg, paramList));
+                    }
+                    finally
+                    {
+                        CloseWriter(tw);
+                    }
                 }
 			}
 		}
@@ -121,8 +133,14 @@ namespace Tiger.Common.Log
                 TextWriter tw = OpenWriter(TigerLogInfoSeverity.Err);
                 if (tw != null)
                 {
-                    tw.Write(ParseErr(ex));
-                    CloseWriter(tw);
+                    try
+                    {
+                        tw.Write(ParseErr(ex));
+                    }
+                    finally
+                    {
+                        CloseWriter(tw);
+                    }
                 }
 			}
 		}
@@ -133,8 +151,14 @@ namespace Tiger.Common.Log
         /// <param name="w">the stream to be closed</param>
         protected virtual void CloseWriter(TextWriter w)
         {
-            w.Flush();
-            w.Close();
+            try
+            {
+                w.Flush();
+            }
+            finally
+            {
+                w.Close();
+            }
         }
 
         /// <summary>
