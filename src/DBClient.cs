@@ -257,13 +257,12 @@ namespace Tiger.Common
 		/// 执行查询(针对非存储过程)
 		/// </summary>
 		/// <param name="cmdText"></param>
-		/// <param name="username"></param>
+		/// <param name="connectionString"></param>
 		/// <returns></returns>
-        public static object GetScalar(string cmdText, string username)
+        public static object GetScalar(string cmdText, string connectionString)
         {
             object ret;
-            // username is passed on as the connection string.
-            SqlCommand sc_comm = GetSqlCommand(cmdText, username);
+            SqlCommand sc_comm = GetSqlCommand(cmdText, connectionString);
             sc_comm.CommandTimeout = timeOut;
             try
             {

@@ -17,14 +17,13 @@ namespace Tiger.Common
 
         void System.Web.IHttpModule.Init(HttpApplication context)
         {
-            // The handler is attached to PreRequestHandlerExecute, whatever its name suggests. The
-            // filter has to be in place before the page writes output.
-            context.PreRequestHandlerExecute += new EventHandler(context_PostReleaseRequestState);
+            // The filter has to be in place before the page writes output.
+            context.PreRequestHandlerExecute += new EventHandler(context_PreRequestHandlerExecute);
         }
 
         #endregion
 
-        private void context_PostReleaseRequestState(object sender, EventArgs e)
+        private void context_PreRequestHandlerExecute(object sender, EventArgs e)
         {
             HttpApplication app = (HttpApplication)sender;
             // Only full Page requests without the MicrosoftAjax header are compressed.

@@ -83,9 +83,9 @@ namespace Tiger.Common
             // Collection-typed properties are filled from an XML list of Items. Other properties
             // are assigned directly when the type matches exactly, or through the type's
             // TypeConverter, and left unchanged when no conversion exists.
-            Type _interface = pd.PropertyType.GetInterface("ICollection");
+            Type collectionInterface = pd.PropertyType.GetInterface("ICollection");
 
-            if (_interface != null)
+            if (collectionInterface != null)
                 SetCollectionProperty(control, pd, value);
             else if (pd.PropertyType == value.GetType())
                 pd.SetValue(control, value);

@@ -1259,20 +1259,20 @@ namespace Tiger.Common
                 {
                     return false;
                 }
-                bool flag = false;
+                bool isLocal = false;
                 if (requestFrom.StartsWith("10.") || requestFrom.StartsWith("127."))
-                    flag = true;
+                    isLocal = true;
 
-                if (!flag)
+                if (!isLocal)
                 {
                     Int64 beginIP = SystemFunction.ConvertIP2Int("203.0.113.96");
                     Int64 endIP = SystemFunction.ConvertIP2Int("203.0.113.112");
                     Int64 beginIP1 = SystemFunction.ConvertIP2Int("203.0.113.32");
                     Int64 endIP1 = SystemFunction.ConvertIP2Int("203.0.113.48");
                     Int64 requestIP = SystemFunction.ConvertIP2Int(requestFrom);
-                    flag = (((requestIP >= beginIP && requestIP <= endIP) || (requestIP >= beginIP1 && requestIP <= endIP1)) ? true : false);
+                    isLocal = (((requestIP >= beginIP && requestIP <= endIP) || (requestIP >= beginIP1 && requestIP <= endIP1)) ? true : false);
                 }
-                return flag;
+                return isLocal;
             }
         }
 
