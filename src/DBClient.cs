@@ -33,7 +33,7 @@ namespace Tiger.Common
             if (System.Configuration.ConfigurationManager.AppSettings["SQLConnection"] != null)
                 strConnection = System.Configuration.ConfigurationManager.AppSettings["SQLConnection"];
             if (System.Configuration.ConfigurationManager.AppSettings["ConnectTimeOut"] != null)
-                timeOut = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["ConnectTimeOut"].ToString());
+                timeOut = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["ConnectTimeOut"]);
         }
 
 		/// <summary>
@@ -287,7 +287,7 @@ namespace Tiger.Common
             SqlCommand sc_comm;
             // With null parameters cmdText runs as plain SQL text; with any array, even an empty
             // one, it runs as a stored procedure.
-            if (!(procParameter == null))
+            if (procParameter != null)
             {
                 sc_comm = GetSqlCommand(cmdText, procParameter, connectionString);
             }

@@ -218,8 +218,6 @@ namespace Tiger.Common
 
 				ftpStream = response.GetResponseStream();
 
-				long fileSize = response.ContentLength;
-
 				int buffLength = 2048;
 
 				byte[] buff = new byte[buffLength];
@@ -261,7 +259,6 @@ namespace Tiger.Common
 		/// <returns></returns>
 		public string[] GetFileList()
 		{
-			string[] downloadFiles;
 			StringBuilder result = new StringBuilder();
 			StreamReader reader = null;
 			try
@@ -301,8 +298,7 @@ namespace Tiger.Common
 				string fileLog = string.Format("RunTime:{0}  Error Msg:{1}\n"
 					,DateTime.Now.ToShortDateString(),ex.Message);
 				System.IO.File.AppendAllText(path,fileLog);
-				downloadFiles = null;
-				return downloadFiles;
+				return null;
 			}
 			finally
 			{

@@ -58,10 +58,9 @@ namespace Tiger.Common
             // disposes the browser it drew from.
             WebPageBitmap converter = new WebPageBitmap(this.WebSite, this.ScreenWidth, this.ScreenHeight);
             converter.GetIt();
-            System.Drawing.Bitmap bitmap = null;
             // Height goes first here because DrawBitmap takes (height, width), the reverse of the
             // constructor.
-            bitmap = converter.DrawBitmap(this.ImageHeight,this.ImageWidth);
+            System.Drawing.Bitmap bitmap = converter.DrawBitmap(this.ImageHeight,this.ImageWidth);
             return bitmap;
         }
 

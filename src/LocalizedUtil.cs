@@ -93,7 +93,7 @@ namespace Tiger.Common
             {
                 TypeConverter converter = TypeDescriptor.GetConverter(pd.PropertyType);
                 if (converter.CanConvertFrom(value.GetType()))
-                    pd.SetValue(control, TypeDescriptor.GetConverter(pd.PropertyType).ConvertFrom(value));
+                    pd.SetValue(control, converter.ConvertFrom(value));
             }
         }
 

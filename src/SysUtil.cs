@@ -330,7 +330,7 @@ namespace Tiger.Common
             BinaryFormatter formatter = new BinaryFormatter();
             MemoryStream stream = new MemoryStream(data);
             CompressDataSet.DataSetSurrogate dss = (CompressDataSet.DataSetSurrogate)formatter.Deserialize(stream);
-            T ds = (T)(object)dss.ConvertToDataSet();
+            T ds = (T)dss.ConvertToDataSet();
             stream.Close();
             return ds;
         }

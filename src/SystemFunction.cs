@@ -510,7 +510,7 @@ namespace Tiger.Common
                 writer.WriteAttributeString("name", "", dc.ToString());
                 writer.WriteAttributeString("rs", "number", "urn:schemas-microsoft-com:rowset", n.ToString());
                 writer.WriteAttributeString("rs", "baseCatalog", "urn:schemas-microsoft-com:rowset", dbname);
-                writer.WriteAttributeString("rs", "baseTable", "urn:schemas-microsoft-com:rowset", dc.Table.TableName.ToString());
+                writer.WriteAttributeString("rs", "baseTable", "urn:schemas-microsoft-com:rowset", dc.Table.TableName);
                 writer.WriteAttributeString("rs", "keycolumn", "urn:schemas-microsoft-com:rowset", dc.Unique.ToString());
                 writer.WriteAttributeString("rs", "autoincrement", "urn:schemas-microsoft-com:rowset", dc.AutoIncrement.ToString());
 
@@ -663,7 +663,7 @@ namespace Tiger.Common
         /// <param name="body">内容</param> 
         public static void SendMail(string from, string to, string cc, string bcc, string subject, string body)
         {
-            SendMail(from, to, cc, bcc, subject, body, (string[])null);
+            SendMail(from, to, cc, bcc, subject, body, null);
         }
         /// <summary> 
         /// 发送邮件
@@ -839,7 +839,7 @@ namespace Tiger.Common
             {
                 if (ConfigurationManager.AppSettings["PercentFomat"] != null)
                 {
-                    return ConfigurationManager.AppSettings["PercentFomat"].ToString();
+                    return ConfigurationManager.AppSettings["PercentFomat"];
                 }
                 else
                 {
@@ -1182,7 +1182,7 @@ namespace Tiger.Common
             {
                 if (word.Count > 0) i--;
                 word.Insert(0, ((char)(i % 26 + 65)).ToString());
-                i = (int)((i - i % 26) / 26);
+                i = (i - i % 26) / 26;
             } while (i > 0);
 
             return String.Join(string.Empty, word.ToArray());
@@ -1270,7 +1270,7 @@ namespace Tiger.Common
                     Int64 beginIP1 = SystemFunction.ConvertIP2Int("203.0.113.32");
                     Int64 endIP1 = SystemFunction.ConvertIP2Int("203.0.113.48");
                     Int64 requestIP = SystemFunction.ConvertIP2Int(requestFrom);
-                    isLocal = (((requestIP >= beginIP && requestIP <= endIP) || (requestIP >= beginIP1 && requestIP <= endIP1)) ? true : false);
+                    isLocal = (requestIP >= beginIP && requestIP <= endIP) || (requestIP >= beginIP1 && requestIP <= endIP1);
                 }
                 return isLocal;
             }

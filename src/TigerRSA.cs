@@ -27,7 +27,7 @@ namespace Tiger.Common
             for (i = 0; i < bc.Length; i++)
             {
                 c = bc[i];
-                encChar = Crypt(Convert.ToInt32(c), PublicKey);
+                encChar = Crypt(c, PublicKey);
                 code = code + NumberToHex(encChar, 4);
             }
             return code;
@@ -93,7 +93,7 @@ namespace Tiger.Common
         /// <param name="pLngLength"> Hex code back length. Length > 1. </param> 
         public string NumberToHex(int pLngNumber, int pLngLength)
         {
-            return pLngNumber.ToString("X").PadLeft(4, Convert.ToChar("0"));
+            return pLngNumber.ToString("X").PadLeft(4, '0');
         }
 
         /// <summary> 

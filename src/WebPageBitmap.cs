@@ -74,17 +74,16 @@ namespace Tiger.Common
             Bitmap bitmap = new Bitmap(Width, Height);
             Rectangle rect = new Rectangle(0, 0, Width, Height);
             MyBrowser.DrawToBitmap(bitmap, rect);
-            Image objImage1 = bitmap;
 
             // The scaled copy keeps the capture's pixel format so DrawImage does not need to
             // convert it.
-            Bitmap objBitmap = new Bitmap(twidth, theight, objImage1.PixelFormat);
+            Bitmap objBitmap = new Bitmap(twidth, theight, bitmap.PixelFormat);
             Graphics objGraphics = Graphics.FromImage(objBitmap);  
             objGraphics.CompositingQuality = CompositingQuality.HighSpeed;
             objGraphics.SmoothingMode =SmoothingMode.HighSpeed;
             objGraphics.InterpolationMode = InterpolationMode.HighQualityBilinear;
             Rectangle objRectangle = new Rectangle(0, 0, twidth, theight);
-            objGraphics.DrawImage(objImage1, objRectangle);
+            objGraphics.DrawImage(bitmap, objRectangle);
             objGraphics.Dispose();
  
             try
@@ -99,8 +98,7 @@ namespace Tiger.Common
             {
                 // The finally block frees the full-size capture and the browser after the scaled
                 // bitmap has been produced. The caller owns the returned bitmap.
-                objImage1.Dispose();
-                objImage1 = null;
+                bitmap.Dispose();
                 MyBrowser.Dispose();
                 MyBrowser = null;
             }
